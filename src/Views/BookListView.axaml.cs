@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace BookDB.Desktop.Views;
+
+public partial class BookListView : UserControl
+{
+}
