@@ -11,6 +11,8 @@ using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
 using Avalonia.Styling;
 
+namespace CompiledAvaloniaXaml;
+
 public partial class ControlStylesLoader
 {
     public static unsafe void PopulateGridStyles(IServiceProvider serviceProvider, Styles styles)

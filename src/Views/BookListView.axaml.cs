@@ -4,4 +4,5 @@ namespace BookDB.Desktop.Views;
 
 public partial class BookListView : UserControl
 {
+    public BookListView() => InitializeComponent();
 }

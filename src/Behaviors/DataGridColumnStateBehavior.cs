@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+using Avalonia.Xaml.Interactivity;
+
+namespace BookDB.Desktop.Behaviors;
+
+public class DataGridColumnStateBehavior : Behavior<DataGrid>
+{
+}
