@@ -112,6 +112,10 @@ public sealed class Database
             c.Execute(statement);
     }
 
+    /// <summary>"column IN @param" for a list parameter; Dapper hands Npgsql a real array, which PostgreSQL compares with ANY.</summary>
+    public string In(string column, string param) =>
+        Backend == DatabaseBackend.PostgreSql ? $"{column} = ANY(@{param})" : $"{column} IN @{param}";
+
     /// <summary>Runs an INSERT and returns the new row's id.</summary>
     public long Insert(DbConnection c, string sql, object? param, DbTransaction? tx = null) =>
         c.ExecuteScalar<long>(sql + (Backend == DatabaseBackend.MySql ? "; SELECT LAST_INSERT_ID()" : " RETURNING id"), param, tx);

@@ -92,7 +92,7 @@ public partial class Library(Database db)
         if (rows.Count == 0)
             return rows;
         var authors = c.Query<(long BookId, string Name)>(
-            "SELECT ba.book_id, p.display_name FROM book_authors ba JOIN persons p ON p.id = ba.person_id WHERE ba.book_id IN @ids ORDER BY ba.book_id, ba.sort_order",
+            "SELECT ba.book_id, p.display_name FROM book_authors ba JOIN persons p ON p.id = ba.person_id WHERE " + Db.In("ba.book_id", "ids") + " ORDER BY ba.book_id, ba.sort_order",
             new { ids = rows.Select(r => r.Id).ToArray() }).ToLookup(a => a.BookId, a => a.Name);
         foreach (var r in rows)
             r.AuthorNames = string.Join("; ", authors[r.Id]);
@@ -207,8 +207,8 @@ public partial class Library(Database db)
         using var c = Db.Open();
         using var tx = c.BeginTransaction();
         foreach (var table in new[] { "book_authors", "loans" })
-            c.Execute($"DELETE FROM {table} WHERE book_id IN @ids", new { ids }, tx);
-        c.Execute("DELETE FROM books WHERE id IN @ids", new { ids }, tx);
+            c.Execute($"DELETE FROM {table} WHERE {Db.In("book_id", "ids")}", new { ids = ids.ToArray() }, tx);
+        c.Execute("DELETE FROM books WHERE " + Db.In("id", "ids"), new { ids = ids.ToArray() }, tx);
         tx.Commit();
     }
 }
