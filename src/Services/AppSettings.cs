@@ -56,7 +56,7 @@ public class AppSettings
 
     /// <summary>Where the settings file, the SQLite library and backups live by default.</summary>
     public static string Folder { get; set; } = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BookDB");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "BookDB");
 
     public static string FilePath => Path.Combine(Folder, "settings.json");
 

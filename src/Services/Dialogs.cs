@@ -20,7 +20,7 @@ public static class Dialogs
     public static event Action<Window>? Opened;
 
     private static Window? Owner => Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop
-        ? desktop.Windows.LastOrDefault(w => w.IsActive && w.IsVisible) ?? desktop.MainWindow
+        ? desktop.Windows.LastOrDefault(w => w.IsActive) ?? desktop.Windows.LastOrDefault(w => w.IsVisible)
         : null;
 
     /// <summary>Shows the window modal over the active window (or on its own when there is none) and completes when it closes.</summary>
