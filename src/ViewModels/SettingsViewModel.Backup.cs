@@ -1,5 +1,12 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
+using BookDB.Desktop.Data;
+using BookDB.Desktop.Services;
+using BookDB.Models.Enums;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Strings = BookDB.Desktop.Localization.Resources;
 
 namespace BookDB.Desktop.ViewModels;
 
@@ -7,14 +14,45 @@ public partial class SettingsViewModel
 {
     [ObservableProperty] private bool _backupAsSqliteFile = true;
     [ObservableProperty] private bool _backupAsCsvFile;
-    [ObservableProperty] private string _backupFolderPath = "";
-    [ObservableProperty] private bool _showBackupRemoteFallbackNote;
+    [ObservableProperty] private string _backupMessage = "";
+    [ObservableProperty] private bool _backupFailed;
+
+    /// <summary>The Advanced settings' backup folder; empty means the default folder beside the library.</summary>
+    public string BackupFolderPath
+    {
+        get => Advanced.BackupFolder;
+        set => SetProperty(Advanced.BackupFolder, value, Advanced, (a, v) => a.BackupFolder = v);
+    }
+
+    public bool ShowBackupRemoteFallbackNote => AppServices.Library?.Db.Backend is DatabaseBackend.PostgreSql or DatabaseBackend.MySql;
 
     [RelayCommand]
-    private void BrowseBackupFolder() { }
+    private async Task BrowseBackupFolder()
+    {
+        var window = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Windows
+            .LastOrDefault(w => w.DataContext == this);
+        if (window == null) return;
+        var picked = await window.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions { Title = Strings.Settings_Advanced_BackupFolder });
+        if (picked.Count > 0 && picked[0].TryGetLocalPath() is { } path)
+            BackupFolderPath = path;
+    }
 
     [RelayCommand]
-    private void ConfirmBackupDialog() { }
+    private async Task ConfirmBackupDialog()
+    {
+        var folder = _edited.BackupFolder;
+        var db = AppServices.Library.Db;
+        var csv = BackupAsCsvFile;
+        try
+        {
+            var written = await Task.Run(() => LibraryBackup.Write(db, folder, csv));
+            (BackupFailed, BackupMessage) = (false, string.Format(Strings.BackupDialog_Done, written));
+        }
+        catch (Exception e)
+        {
+            (BackupFailed, BackupMessage) = (true, string.Format(Strings.BackupDialog_Failed, e.Message));
+        }
+    }
 
     [RelayCommand]
     private void CancelBackupDialog() => RequestClose();

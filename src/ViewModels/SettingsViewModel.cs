@@ -1,6 +1,8 @@
 using BookDB.Desktop.Services;
+using BookDB.Desktop.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Strings = BookDB.Desktop.Localization.Resources;
 
 namespace BookDB.Desktop.ViewModels;
 
@@ -11,6 +13,8 @@ public partial class SettingsViewModel : DialogViewModel
     public const int DatabaseTabIndex = 7;
 
     private readonly AppSettings _edited = AppServices.Settings.Clone();
+
+    public SettingsViewModel() => LoadDatabase();
 
     [ObservableProperty] private int _selectedTabIndex;
 
@@ -25,9 +29,32 @@ public partial class SettingsViewModel : DialogViewModel
     /// <summary>DatabaseSettingsView binds to this view model itself.</summary>
     public SettingsViewModel Database => this;
 
+    // The Application access checkbox writes a plain settings object, so the Database tab reads it again when shown.
+    partial void OnSelectedTabIndexChanged(int value) => UpdateServerAvailability();
+
     [RelayCommand]
-    private void Save() { }
+    private void Save()
+    {
+        if (HasDatabaseSettingsError)
+        {
+            SelectedTabIndex = DatabaseTabIndex;
+            return;
+        }
+        _edited.Database = EnteredDatabase();
+        _edited.Save();
+        AppServices.Settings = _edited;
+        App.ApplyTheme(_edited.Appearance.Theme);
+        AppServices.Main?.BookList.ApplyBrowseSettings();
+        RequestClose();
+    }
 
     [RelayCommand]
     private void Cancel() => RequestClose();
+
+    [RelayCommand]
+    private Task OpenBackup() => Dialogs.ShowDialog(new BackupFormatDialog(), this);
+
+    [RelayCommand]
+    private Task OpenMoveLibrary() => Dialogs.ShowDialog(
+        Dialogs.Host(Strings.MoveLibrary_WindowTitle, new MoveLibraryView(), 620, 680), new MoveLibraryViewModel());
 }
