@@ -71,3 +71,22 @@ public static class TestLibrary
         return library.SaveBook(book);
     }
 }
+
+public static class LookupStub
+{
+    /// <summary>Runs the test with stubs/LookupServer (built by tests/run.sh) answering on a free port, the Lookup settings pointing at it.</summary>
+    public static async Task Run(Func<Task> test, [System.Runtime.CompilerServices.CallerFilePath] string here = "")
+    {
+        var stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here)!, "../../stubs/LookupServer"));
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet",
+            [Path.Combine(stubs, "bin/Debug/net10.0/LookupServer.dll"), Path.Combine(stubs, "catalogue.json"), port.ToString()]) { RedirectStandardOutput = true })!;
+        while (server.StandardOutput.ReadLine() is { } line && !line.StartsWith("Listening")) { }
+        AppServices.Settings.Lookup.BaseUrl = $"http://127.0.0.1:{port}";
+        try { await test(); }
+        finally { server.Kill(); }
+    }
+}
