@@ -21,6 +21,7 @@ public partial class BookListViewModel
     [RelayCommand]
     private Task ShowHelp() => Dialogs.ShowDialog(new HelpWindow(), new HelpViewModel());
 
+    // One dialog view model for the list, so reopening it shows the last conditions to change.
     [RelayCommand]
-    private void AdvancedSearch() { }
+    private Task AdvancedSearch() => Dialogs.ShowDialog(new AdvancedSearchDialog(), _advancedSearch ??= new AdvancedSearchViewModel(this));
 }

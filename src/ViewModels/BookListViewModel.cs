@@ -16,6 +16,7 @@ public partial class BookListViewModel : ObservableObject
     private int _matchCount;
     // Each reload takes a new number, so a slower earlier query cannot overwrite a newer one's rows.
     private int _generation;
+    private AdvancedSearchViewModel? _advancedSearch;
 
     public ObservableCollection<BookRowViewModel> BookRows { get; } = [];
 
@@ -52,6 +53,9 @@ public partial class BookListViewModel : ObservableObject
     /// <summary>Rows are taller while the cover column shows, so a cover fits.</summary>
     public double ThumbnailRowHeight => ShowThumbnail ? 60 : 32;
 
+    /// <summary>The latest first-page load, for callers that wait for rows (the quick search starts one per keystroke).</summary>
+    public Task Loading { get; private set; } = Task.CompletedTask;
+
     public string? SortMember => _query.SortMember;
     public bool SortDescending => _query.Descending;
 
@@ -75,7 +79,7 @@ public partial class BookListViewModel : ObservableObject
     public Task RunQueryAsync(BookQuery query)
     {
         _query = query with { SortMember = _query.SortMember, Descending = _query.Descending };
-        return LoadFirstPageAsync();
+        return Loading = LoadFirstPageAsync();
     }
 
     /// <summary>Sorts the whole library in the database, not only the loaded rows.</summary>
@@ -84,7 +88,7 @@ public partial class BookListViewModel : ObservableObject
         _query = _query with { SortMember = member, Descending = descending };
         OnPropertyChanged(nameof(SortMember));
         OnPropertyChanged(nameof(SortDescending));
-        return LoadFirstPageAsync();
+        return Loading = LoadFirstPageAsync();
     }
 
     private async Task LoadFirstPageAsync()
@@ -95,10 +99,12 @@ public partial class BookListViewModel : ObservableObject
             (Library.CountBooks(new BookQuery()), Library.CountBooks(query), Library.LoadRows(query, 0, PageSize)));
         if (generation != _generation)
             return;
-        _matchCount = matches;
+        // The grid loads a row per Add; LoadMoreAsync must not take those partial pages for the end of the list.
+        _matchCount = 0;
         BookRows.Clear();
         foreach (var row in rows)
             BookRows.Add(new BookRowViewModel(row));
+        _matchCount = matches;
         IsEmptyState = total == 0;
         IsListEmpty = total > 0 && matches == 0;
         IsSearchActive = !string.IsNullOrWhiteSpace(query.Text) || query.AuthorId != null || query.Conditions is { Count: > 0 };
@@ -135,7 +141,7 @@ public partial class BookListViewModel : ObservableObject
         if (SearchText != "")
         {
             SearchText = "";
-            return Task.CompletedTask;
+            return Loading;
         }
         return RunQueryAsync(new BookQuery());
     }
