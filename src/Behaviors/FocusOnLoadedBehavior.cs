@@ -5,4 +5,5 @@ namespace BookDB.Desktop.Behaviors;
 
 public class FocusOnLoadedBehavior : Behavior<Control>
 {
+    protected override void OnLoaded() => AssociatedObject?.Focus();
 }
