@@ -98,6 +98,20 @@ public sealed class Database
         return c;
     }
 
+    /// <summary>Opens and closes a connection off the UI thread: the success text, or the driver's error.</summary>
+    public async Task<(string Message, bool IsError)> TestConnectionAsync()
+    {
+        try
+        {
+            await Task.Run(() => Open().Dispose());
+            return (string.Format(Desktop.Localization.Resources.Settings_Database_TestSuccess, Description), false);
+        }
+        catch (Exception e)
+        {
+            return (e.Message, true);
+        }
+    }
+
     /// <summary>Creates the tables that are missing; an existing library is left as it is.</summary>
     public void EnsureSchema()
     {

@@ -91,16 +91,7 @@ public partial class MoveLibraryViewModel : DialogViewModel
     private async Task TestConnection()
     {
         (IsTesting, HasTestResult) = (true, false);
-        var db = Target(TargetSettings());
-        try
-        {
-            await Task.Run(() => db.Open().Dispose());
-            (TestResultMessage, TestResultIsError) = (string.Format(Strings.Settings_Database_TestSuccess, db.Description), false);
-        }
-        catch (Exception e)
-        {
-            (TestResultMessage, TestResultIsError) = (e.Message, true);
-        }
+        (TestResultMessage, TestResultIsError) = await Target(TargetSettings()).TestConnectionAsync();
         (IsTesting, HasTestResult) = (false, true);
     }
 

@@ -102,20 +102,10 @@ public partial class SettingsViewModel
     [RelayCommand]
     private async Task TestConnection()
     {
-        IsTestingConnection = true;
-        HasConnectionTestResult = false;
-        try
-        {
-            if (HasDatabaseSettingsError)
-                throw new InvalidOperationException(DatabaseSettingsError);
-            var db = Data.Database.FromSettings(EnteredDatabase(), _edited.SqlitePath);
-            await Task.Run(() => db.Open().Dispose());
-            (ConnectionTestResult, IsConnectionTestError) = (string.Format(Strings.Settings_Database_TestSuccess, db.Description), false);
-        }
-        catch (Exception ex)
-        {
-            (ConnectionTestResult, IsConnectionTestError) = (ex.Message, true);
-        }
+        (IsTestingConnection, HasConnectionTestResult) = (true, false);
+        (ConnectionTestResult, IsConnectionTestError) = HasDatabaseSettingsError
+            ? (DatabaseSettingsError, true)
+            : await Data.Database.FromSettings(EnteredDatabase(), _edited.SqlitePath).TestConnectionAsync();
         (IsTestingConnection, HasConnectionTestResult) = (false, true);
     }
 
