@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace BookDB.Desktop.Services;
@@ -42,6 +43,17 @@ public static class Dialogs
         Wire(window, viewModel);
         window.Show();
         return window;
+    }
+
+    /// <summary>The system folder picker over the last window that shows the view model: the chosen local path, or null.</summary>
+    public static async Task<string?> PickFolderAsync(object viewModel, string title)
+    {
+        var window = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Windows
+            .LastOrDefault(w => w.DataContext == viewModel);
+        if (window == null)
+            return null;
+        var picked = await window.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions { Title = title });
+        return picked.FirstOrDefault()?.TryGetLocalPath();
     }
 
     /// <summary>A plain window around a view that has no window of its own.</summary>

@@ -1,8 +1,5 @@
 using System.ComponentModel;
 using System.Diagnostics;
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -117,9 +114,7 @@ public partial class ReaderwareDbImportViewModel : DialogViewModel
     [RelayCommand]
     private async Task PickDatabaseFolder()
     {
-        var window = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Windows.FirstOrDefault(w => w.DataContext == this);
-        var folders = await window!.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions { Title = Strings.ReaderwareImport_DatabaseLabel });
-        if (folders.FirstOrDefault()?.TryGetLocalPath() is { } path)
+        if (await Dialogs.PickFolderAsync(this, Strings.ReaderwareImport_DatabaseLabel) is { } path)
             DatabasePath = path;
     }
 }

@@ -1,6 +1,3 @@
-using Avalonia;
-using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Platform.Storage;
 using BookDB.Desktop.Data;
 using BookDB.Desktop.Services;
 using BookDB.Models.Enums;
@@ -29,11 +26,7 @@ public partial class SettingsViewModel
     [RelayCommand]
     private async Task BrowseBackupFolder()
     {
-        var window = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Windows
-            .LastOrDefault(w => w.DataContext == this);
-        if (window == null) return;
-        var picked = await window.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions { Title = Strings.Settings_Advanced_BackupFolder });
-        if (picked.Count > 0 && picked[0].TryGetLocalPath() is { } path)
+        if (await Dialogs.PickFolderAsync(this, Strings.Settings_Advanced_BackupFolder) is { } path)
             BackupFolderPath = path;
     }
 
