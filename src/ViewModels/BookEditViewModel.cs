@@ -13,7 +13,7 @@ public partial class LookupFieldViewModel(LookupKind kind, IReadOnlyList<string>
 {
     public LookupKind Kind => kind;
     public IReadOnlyList<string> Names => names;
-    public string Label => kind == LookupKind.Collection ? Strings.BookEdit_Collection : Strings.ResourceManager.GetString("SearchField_" + kind)!;
+    public string Label => Strings.ResourceManager.GetString("SearchField_" + kind)!;
     [ObservableProperty] private string? _text;
 }
 
