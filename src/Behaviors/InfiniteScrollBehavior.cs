@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Xaml.Interactivity;
 using BookDB.Desktop.ViewModels;
 
@@ -23,7 +24,10 @@ public class InfiniteScrollBehavior : Behavior<DataGrid>
 
     private void OnLoadingRow(object? sender, DataGridRowEventArgs e)
     {
-        if (AssociatedObject!.DataContext is BookListViewModel vm && e.Row.Index >= vm.BookRows.Count - NearBottomThreshold)
-            _ = vm.LoadMoreAsync();
+        // Checked and loaded after the event: rows added while the grid loads rows make it throw, and a first page
+        // still being added is not the end of the list.
+        var index = e.Row.Index;
+        if (AssociatedObject!.DataContext is BookListViewModel vm)
+            Dispatcher.UIThread.Post(() => { if (index >= vm.BookRows.Count - NearBottomThreshold) _ = vm.LoadMoreAsync(); });
     }
 }
