@@ -13,10 +13,20 @@ public class DataGridColumnStateBehavior : Behavior<DataGrid>
 {
     private static Dictionary<string, ColumnState> Saved => AppServices.Settings.Browse.Columns;
 
-    protected override void OnAttached() =>
-        AssociatedObject!.AddHandler(InputElement.PointerReleasedEvent, OnReleased, RoutingStrategies.Bubble, true);
+    // The columns' order and widths when the pointer went down: a release that leaves them so was a click (a sort).
+    private string _pressedLayout = "";
 
-    protected override void OnDetaching() => AssociatedObject!.RemoveHandler(InputElement.PointerReleasedEvent, OnReleased);
+    protected override void OnAttached()
+    {
+        AssociatedObject!.AddHandler(InputElement.PointerPressedEvent, OnPressed, RoutingStrategies.Bubble, true);
+        AssociatedObject!.AddHandler(InputElement.PointerReleasedEvent, OnReleased, RoutingStrategies.Bubble, true);
+    }
+
+    protected override void OnDetaching()
+    {
+        AssociatedObject!.RemoveHandler(InputElement.PointerPressedEvent, OnPressed);
+        AssociatedObject!.RemoveHandler(InputElement.PointerReleasedEvent, OnReleased);
+    }
 
     protected override void OnLoaded()
     {
@@ -30,13 +40,17 @@ public class DataGridColumnStateBehavior : Behavior<DataGrid>
 
     private void OnReleased(object? sender, PointerReleasedEventArgs e)
     {
-        if ((e.Source as Control)?.FindAncestorOfType<DataGridColumnHeader>(true) == null)
+        if ((e.Source as Control)?.FindAncestorOfType<DataGridColumnHeader>(true) == null || Layout() == _pressedLayout)
             return;
         // A hidden column keeps the width it last showed with.
         foreach (var (column, name) in Named())
             Saved[name] = new() { Index = column.DisplayIndex, Width = column.IsVisible ? column.ActualWidth : Saved.GetValueOrDefault(name)?.Width ?? 0 };
         AppServices.Settings.Save();
     }
+
+    private void OnPressed(object? sender, PointerPressedEventArgs e) => _pressedLayout = Layout();
+
+    private string Layout() => string.Join(" ", Named().Select(n => $"{n.Column.DisplayIndex}:{n.Column.ActualWidth}"));
 
     private IEnumerable<(DataGridColumn Column, string Name)> Named() =>
         AssociatedObject!.Columns.Select(c => (c, DataGridColumnEx.GetName(c)!)).Where(n => n.Item2 != null);

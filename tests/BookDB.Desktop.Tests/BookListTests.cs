@@ -118,7 +118,14 @@ public class BookListTests
         Assert.True(list.SortDescending);
         Assert.Equal("Book 249", list.BookRows[0].Title);
         Assert.Contains("sort-desc", header.Classes);
-        Assert.Equal(2, AppSettings.Load().Browse.Columns["Year"].Index);
+        // A click is no resize or reorder: no column width is stored; a drag on the header's edge is.
+        Assert.Empty(AppSettings.Load().Browse.Columns);
+        var edge = header.TranslatePoint(new Point(header.Bounds.Width - 2, header.Bounds.Height / 2), window)!.Value;
+        var width = header.Bounds.Width;
+        window.MouseDown(edge, MouseButton.Left);
+        window.MouseMove(edge + new Point(40, 0));
+        window.MouseUp(edge + new Point(40, 0), MouseButton.Left);
+        Assert.Equal(width + 40, AppSettings.Load().Browse.Columns["Title"].Width, 1);
 
         grid.ScrollIntoView(list.BookRows[^1], null);
         Dispatcher.UIThread.RunJobs();
