@@ -69,8 +69,12 @@ public partial class BookListViewModel : ObservableObject
         (ShowFormat, ShowRating, ShowStatus, ShowLoanedTo) = (b.ShowFormat, b.ShowRating, b.ShowStatus, b.ShowLoanedTo);
     }
 
-    partial void OnSearchTextChanged(string value) =>
-        _ = RunQueryAsync(new BookQuery(Text: value, SortMember: _query.SortMember, Descending: _query.Descending));
+    // RunQueryAsync shows its query's own text, which must not start the quick search again.
+    partial void OnSearchTextChanged(string value)
+    {
+        if (value != (_query.Text ?? ""))
+            _ = RunQueryAsync(new BookQuery(Text: value, SortMember: _query.SortMember, Descending: _query.Descending));
+    }
 
     /// <summary>Loads the first page of the current query again, for example after books changed.</summary>
     public Task ReloadAsync() => RunQueryAsync(_query);
@@ -79,6 +83,7 @@ public partial class BookListViewModel : ObservableObject
     public Task RunQueryAsync(BookQuery query)
     {
         _query = query with { SortMember = _query.SortMember, Descending = _query.Descending };
+        SearchText = query.Text ?? "";
         return Loading = LoadFirstPageAsync();
     }
 

@@ -32,13 +32,14 @@ public class AdvancedSearchTests
     public async Task The_dialog_lists_the_books_that_match_its_conditions()
     {
         Shelf(TestLibrary.Create());
-        var list = new BookListViewModel();
+        var list = new BookListViewModel { SearchText = "dune" };
         Dialogs.Opened += Fill;
         try { await list.AdvancedSearchCommand.ExecuteAsync(null); }
         finally { Dialogs.Opened -= Fill; }
 
         Assert.Equal(["Fellowship", "Towers"], list.BookRows.Select(r => r.Title));
         Assert.True(list.IsSearchActive);
+        Assert.Equal("", list.SearchText);
         Assert.Equal(string.Format(Strings.BookList_SearchResultCount, 2), list.SearchResultLabel);
         await list.ClearSearchCommand.ExecuteAsync(null);
         Assert.Equal(4, list.BookRows.Count);
