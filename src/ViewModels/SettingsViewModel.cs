@@ -55,6 +55,15 @@ public partial class SettingsViewModel : DialogViewModel
     private Task OpenBackup() => Dialogs.ShowDialog(new BackupFormatDialog(), this);
 
     [RelayCommand]
-    private Task OpenMoveLibrary() => Dialogs.ShowDialog(
-        Dialogs.Host(Strings.MoveLibrary_WindowTitle, new MoveLibraryView(), 620, 680), new MoveLibraryViewModel());
+    private async Task OpenMoveLibrary()
+    {
+        var active = AppServices.Settings.Database;
+        await Dialogs.ShowDialog(Dialogs.Host(Strings.MoveLibrary_WindowTitle, new MoveLibraryView(), 620, 680), new MoveLibraryViewModel());
+        // A move that switched the active database stored it in the live settings; Save must keep it.
+        if (AppServices.Settings.Database != active)
+        {
+            (_edited.Database, DatabasePassword) = (AppServices.Settings.Database, "");
+            LoadDatabase();
+        }
+    }
 }

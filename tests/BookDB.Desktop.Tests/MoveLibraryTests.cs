@@ -1,5 +1,7 @@
 using System.Globalization;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using BookDB.Desktop.Data;
 using BookDB.Desktop.Services;
 using BookDB.Desktop.ViewModels;
@@ -38,25 +40,34 @@ public class MoveLibraryTests
     }
 
     [AvaloniaFact]
-    public async Task SQLite_to_PostgreSQL_copies_every_table_and_switches_at_the_next_start()
+    public async Task SQLite_to_PostgreSQL_from_settings_copies_every_table_and_a_save_keeps_the_switch()
     {
         var library = TestLibrary.Create();
         Fill(library);
         var pg = TestLibrary.Server(DatabaseBackend.PostgreSql);
-        var vm = new MoveLibraryViewModel { SwitchActiveWhenDone = true };
-        Target(vm, DatabaseBackend.PostgreSql);
-
-        await vm.CheckTargetCommand.ExecuteAsync(null);
-        Assert.True(vm.TargetIsEmpty);
-        await vm.MoveCommand.ExecuteAsync(null);
+        var settings = new SettingsViewModel();
+        MoveLibraryViewModel vm = null!;
+        Dialogs.Opened += Drive;
+        try { await settings.OpenMoveLibraryCommand.ExecuteAsync(null); }
+        finally { Dialogs.Opened -= Drive; }
+        settings.SaveCommand.Execute(null);
 
         Assert.All(Database.Tables, t => Assert.Contains(t + ":", vm.LogText));
         var saved = AppSettings.Load().Database;
         Assert.Equal(DatabaseBackend.PostgreSql, saved.Backend);
-        var moved = Database.FromSettings(saved, "");
-        Assert.Equal(Dump(library.Db), Dump(moved));
+        var copy = Database.FromSettings(saved, "");
+        Assert.Equal(Dump(library.Db), Dump(copy));
         // The identity sequences continue after the copied ids.
-        Assert.Equal(3, new Library(moved).AddBook("Emma"));
+        Assert.Equal(3, new Library(copy).AddBook("Emma"));
+
+        void Drive(Window window) => Dispatcher.UIThread.Post(async () =>
+        {
+            vm = (MoveLibraryViewModel)window.DataContext!;
+            vm.SwitchActiveWhenDone = true;
+            Target(vm, DatabaseBackend.PostgreSql);
+            try { await vm.MoveCommand.ExecuteAsync(null); }
+            finally { window.Close(); }
+        });
     }
 
     [AvaloniaFact]
