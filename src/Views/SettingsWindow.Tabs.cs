@@ -47,7 +47,7 @@ public partial class SettingsWindow
     private static IDataTemplate CreateGeneralTabTemplate() => Page(() =>
     [
         Label(Strings.Settings_General_LoanPeriod),
-        Bind(new NumericUpDown { Minimum = 1, Maximum = 365, FormatString = "0", Width = 160, HorizontalAlignment = HorizontalAlignment.Left },
+        Bind(new NumericUpDown { Minimum = 1, Maximum = 365, ClipValueToMinMax = true, FormatString = "0", Width = 160, HorizontalAlignment = HorizontalAlignment.Left },
             NumericUpDown.ValueProperty, "LoanPeriodDays")
     ]);
 
