@@ -95,6 +95,8 @@ public sealed class Database
         if (c is SqliteConnection s && Path.GetDirectoryName(Path.GetFullPath(s.DataSource)) is { } dir)
             Directory.CreateDirectory(dir);
         c.Open();
+        // SQLite's own LOWER folds only ASCII; the queries compare it with the typed text lowered by .NET.
+        (c as SqliteConnection)?.CreateFunction("lower", (string? v) => v?.ToLowerInvariant(), isDeterministic: true);
         return c;
     }
 

@@ -56,8 +56,12 @@ public class BookListTests
     [Fact]
     public async Task Quick_search_narrows_the_list_and_clear_brings_all_back()
     {
-        Shelf();
+        Shelf().AddBook("Über Leben");
         var list = new BookListViewModel();
+        // SQLite folds only ASCII by itself.
+        list.SearchText = "über";
+        await list.Loading;
+        Assert.Equal("Über Leben", Assert.Single(list.BookRows).Title);
         list.SearchText = "TOLK";
         await list.Loading;
         Assert.Equal(25, list.BookRows.Count);
