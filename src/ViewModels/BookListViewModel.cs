@@ -100,12 +100,12 @@ public partial class BookListViewModel : ObservableObject
     {
         var generation = ++_generation;
         var query = _query;
+        // Until this page is in, LoadMoreAsync must not take the old count for this query's (nor the grid's partial pages for its end).
+        _matchCount = 0;
         var (total, matches, rows) = await Task.Run(() =>
             (Library.CountBooks(new BookQuery()), Library.CountBooks(query), Library.LoadRows(query, 0, PageSize)));
         if (generation != _generation)
             return;
-        // The grid loads a row per Add; LoadMoreAsync must not take those partial pages for the end of the list.
-        _matchCount = 0;
         BookRows.Clear();
         foreach (var row in rows)
             BookRows.Add(new BookRowViewModel(row));
