@@ -64,6 +64,12 @@ public partial class BookEditViewModel : DialogViewModel
             ErrorText = Strings.BookEdit_TitleRequired;
             return;
         }
+        // A year that isn't a number would be stored as none, losing the old one.
+        if (Year.Trim() != "" && !int.TryParse(Year, out _))
+        {
+            ErrorText = Strings.BookEdit_YearInvalid;
+            return;
+        }
         var b = _book;
         (b.Title, b.Isbn, b.Year, b.Rating, b.CoverType) = (Title.Trim(), Isbn.Trim().NullIfEmpty(), int.TryParse(Year, out var y) ? y : null, Rating, CoverType);
         (b.CoverPath, b.Keywords, b.Comments) = (CoverPath.Trim().NullIfEmpty(), Keywords.Trim().NullIfEmpty(), Comments.Trim().NullIfEmpty());

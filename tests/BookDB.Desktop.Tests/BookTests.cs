@@ -85,6 +85,9 @@ public sealed class BookTests : IDisposable
         var editing = list.EditSelectedCommand.ExecuteAsync(null);
         var editor = Opened<BookEditViewModel>();
         Assert.Equal("Ace", editor.Lookups[(int)LookupKind.Publisher].Text);
+        editor.Year = "c. 1969";
+        await editor.SaveCommand.ExecuteAsync(null);
+        Assert.Equal(Strings.BookEdit_YearInvalid, editor.ErrorText);
         (editor.Title, editor.Year) = ("Dune Messiah", "1969");
         await editor.SaveCommand.ExecuteAsync(null);
         await editing;
