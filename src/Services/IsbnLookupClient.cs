@@ -26,8 +26,8 @@ public sealed class IsbnLookupClient(AppSettings settings)
                 ? list.EnumerateArray().Select(x => x.TryGetProperty("name", out var n) ? n.GetString() ?? "" : "").Where(n => n != "")
                 : [];
         var date = data.TryGetProperty("publish_date", out var d) ? d.GetString() ?? "" : "";
-        // publish_date is free text ("1954", "July 29, 1954"); the year is its four-digit number.
-        var year = System.Text.RegularExpressions.Regex.Match(date, @"\b\d{4}\b") is { Success: true } m ? int.Parse(m.Value) : (int?)null;
+        // publish_date is free text ("1954", "July 29, 1954"); the year is its four-digit number, in ASCII digits as int.Parse takes.
+        var year = System.Text.RegularExpressions.Regex.Match(date, @"\b[0-9]{4}\b") is { Success: true } m ? int.Parse(m.Value) : (int?)null;
         return new BookLookupResult(isbn, data.TryGetProperty("title", out var t) ? t.GetString() ?? "" : "",
             Names(data, "authors").ToList(), Names(data, "publishers").FirstOrDefault(), year);
     }

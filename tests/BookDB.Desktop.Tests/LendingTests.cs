@@ -94,11 +94,13 @@ public class LendingTests
         library.AddBook("Pride and Prejudice", isbn: "9780141439518", year: 1813);
         library.AddBook("Unknown", isbn: "9780000000002");
         library.AddBook("No ISBN");
-        var list = await List("Pride and Prejudice", "Unknown", "No ISBN");
+        // Its publish date is in Persian digits, which is no year.
+        library.AddBook("Buf-e Kur", isbn: "9789643510479");
+        var list = await List("Pride and Prejudice", "Unknown", "No ISBN", "Buf-e Kur");
 
         await LookupStub.Run(() => list.RecatalogCommand.ExecuteAsync(null));
 
-        Assert.Equal([("No ISBN", "", null, null), ("Pride and Prejudice", "Jane Austen", "Penguin Classics", 1813), ("Unknown", "", null, null)],
+        Assert.Equal([("Buf-e Kur", "Sadegh Hedayat", "Amir Kabir", null), ("No ISBN", "", null, null), ("Pride and Prejudice", "Jane Austen", "Penguin Classics", 1813), ("Unknown", "", null, null)],
             list.BookRows.Select(r => (r.Title, r.AuthorDisplay, r.PublisherName, r.Year)));
     }
 }
