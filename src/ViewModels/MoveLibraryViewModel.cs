@@ -66,6 +66,11 @@ public partial class MoveLibraryViewModel : DialogViewModel
     partial void OnTargetIsPostgresChanged(bool value) => TargetChanged();
     partial void OnTargetIsMySqlChanged(bool value) => TargetChanged();
 
+    // The acknowledgement was for the database checked: another host, port or name must be checked and acknowledged anew.
+    partial void OnHostChanged(string value) => AcknowledgeReplace = false;
+    partial void OnPortChanged(string value) => AcknowledgeReplace = false;
+    partial void OnDatabaseNameChanged(string value) => AcknowledgeReplace = false;
+
     private void TargetChanged()
     {
         IsServerTarget = TargetIsPostgres || TargetIsMySql;

@@ -107,6 +107,12 @@ public class MoveLibraryTests
         Assert.Contains("1 books and 1 persons", vm.TargetHasDataWarning);
         Assert.Contains(Dump(pg), r => r.Contains("Theirs"));
 
+        // The acknowledgement is for the database checked: an edit to the target asks for it again.
+        vm.AcknowledgeReplace = true;
+        vm.DatabaseName += " ";
+        await vm.MoveCommand.ExecuteAsync(null);
+        Assert.Contains(Dump(pg), r => r.Contains("Theirs"));
+
         vm.AcknowledgeReplace = true;
         await vm.MoveCommand.ExecuteAsync(null);
         Assert.Equal(Dump(library.Db), Dump(pg));
