@@ -34,10 +34,11 @@ public partial class SettingsViewModel
     private async Task ConfirmBackupDialog()
     {
         var folder = _edited.BackupFolder;
-        var db = AppServices.Library.Db;
         var csv = BackupAsCsvFile;
         try
         {
+            // After a failed start there is no library to back up: that is an error to show, not a crash.
+            var db = AppServices.Library.Db;
             var written = await Task.Run(() => LibraryBackup.Write(db, folder, csv));
             (BackupFailed, BackupMessage) = (false, string.Format(Strings.BackupDialog_Done, written));
         }

@@ -57,6 +57,9 @@ public partial class SettingsViewModel : DialogViewModel
     [RelayCommand]
     private async Task OpenMoveLibrary()
     {
+        // After a failed start no library is open, so there is nothing to move.
+        if (AppServices.Library == null)
+            return;
         var active = AppServices.Settings.Database;
         await Dialogs.ShowDialog(Dialogs.Host(Strings.MoveLibrary_WindowTitle, new MoveLibraryView(), 620, 680), new MoveLibraryViewModel());
         // A move that switched the active database stored it in the live settings; Save must keep it.

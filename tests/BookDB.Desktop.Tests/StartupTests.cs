@@ -43,6 +43,13 @@ public class StartupTests
 
         Assert.True(failure.RetriesExhausted);
         Assert.Null(failure.Result);
+
+        // Its settings still open with no library: a backup says it failed, and Move library opens nothing.
+        AppServices.Library = null!;
+        var settings = new SettingsViewModel();
+        await settings.ConfirmBackupDialogCommand.ExecuteAsync(null);
+        Assert.True(settings.BackupFailed);
+        await settings.OpenMoveLibraryCommand.ExecuteAsync(null);
     }
 
     [Theory]
