@@ -81,7 +81,8 @@ public partial class Library
     {
         var tidy = string.Join(' ', name.Split(' ', StringSplitOptions.RemoveEmptyEntries));
         var kind = tidy == name ? null : "Spaces";
-        if (tidy.Any(char.IsLetter) && !tidy.Any(char.IsLower))
+        // Only a name with capitals and no small letters: scripts without case (Chinese, Japanese) are left alone.
+        if (tidy.Any(char.IsUpper) && !tidy.Any(char.IsLower))
             (tidy, kind) = (CultureInfo.InvariantCulture.TextInfo.ToTitleCase(tidy.ToLowerInvariant()), "Capitals");
         // "King, Jr." is a suffix, not a first name.
         if (tidy.Split(',', StringSplitOptions.TrimEntries) is [{ Length: > 0 } last, { Length: > 0 } first]

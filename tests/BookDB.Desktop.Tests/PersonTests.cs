@@ -184,6 +184,7 @@ public class PersonTests
     [InlineData(" J. R. R.  Tolkien", "Spaces", "J. R. R. Tolkien")]
     [InlineData("Martin Luther King, Jr.", null, null)]
     [InlineData("Ursula K. Le Guin", null, null)]
+    [InlineData("村上春樹", null, null)]
     public void Clean_up_rules(string name, string? kind, string? proposed) =>
         Assert.Equal((kind, proposed), Library.TidyName(name) ?? default);
 
