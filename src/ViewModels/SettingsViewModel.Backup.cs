@@ -38,7 +38,7 @@ public partial class SettingsViewModel
         try
         {
             // After a failed start there is no library to back up: that is an error to show, not a crash.
-            var db = AppServices.Library.Db;
+            var db = (AppServices.Library ?? throw new InvalidOperationException(Strings.Startup_Failure_Intro)).Db;
             var written = await Task.Run(() => LibraryBackup.Write(db, folder, csv));
             (BackupFailed, BackupMessage) = (false, string.Format(Strings.BackupDialog_Done, written));
         }

@@ -4,6 +4,7 @@ using BookDB.Desktop.Services;
 using BookDB.Desktop.ViewModels;
 using BookDB.Models.Enums;
 using Dapper;
+using Strings = BookDB.Desktop.Localization.Resources;
 
 namespace BookDB.Desktop.Tests;
 
@@ -48,7 +49,7 @@ public class StartupTests
         AppServices.Library = null!;
         var settings = new SettingsViewModel();
         await settings.ConfirmBackupDialogCommand.ExecuteAsync(null);
-        Assert.True(settings.BackupFailed);
+        Assert.Contains(Strings.Startup_Failure_Intro, settings.BackupMessage);
         await settings.OpenMoveLibraryCommand.ExecuteAsync(null);
     }
 
