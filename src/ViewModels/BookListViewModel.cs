@@ -100,7 +100,8 @@ public partial class BookListViewModel : ObservableObject
     {
         var generation = ++_generation;
         var query = _query;
-        // Until this page is in, LoadMoreAsync must not take the old count for this query's (nor the grid's partial pages for its end).
+        // Until this page is in, LoadMoreAsync must take neither the old query's count for this one (it would load this query
+        // at the old offset) nor the grid's partial pages, as the grid loads a row per Add, for the end of the list.
         _matchCount = 0;
         var (total, matches, rows) = await Task.Run(() =>
             (Library.CountBooks(new BookQuery()), Library.CountBooks(query), Library.LoadRows(query, 0, PageSize)));
