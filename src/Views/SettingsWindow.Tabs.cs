@@ -47,7 +47,9 @@ public partial class SettingsWindow
     private static IDataTemplate CreateGeneralTabTemplate() => Page(() =>
     [
         Label(Strings.Settings_General_LoanPeriod),
-        Bind(new NumericUpDown { Minimum = 1, Maximum = 365, ClipValueToMinMax = true, FormatString = "0", Width = 160, HorizontalAlignment = HorizontalAlignment.Left },
+        // Whole days only: a typed fraction would be shown rounded one way and stored rounded the other.
+        Bind(new NumericUpDown { Minimum = 1, Maximum = 365, ClipValueToMinMax = true, FormatString = "0", ParsingNumberStyle = System.Globalization.NumberStyles.Integer,
+            Width = 160, HorizontalAlignment = HorizontalAlignment.Left },
             NumericUpDown.ValueProperty, "LoanPeriodDays")
     ]);
 

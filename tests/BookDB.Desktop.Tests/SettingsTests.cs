@@ -42,6 +42,8 @@ public class SettingsTests
         window = new SettingsWindow();
         Dialogs.Show(window, vm);
         Shown<NumericUpDown>(window, vm, 0).Value = 21;
+        // A fraction is no number of days: shown as 23, it would be stored as 22.
+        Shown<NumericUpDown>(window, vm, 0).Text = "22.5";
         Shown<ComboBox>(window, vm, 1).SelectedIndex = 2;
         Shown<CheckBox>(window, vm, 2).IsChecked = true;
         window.GetVisualDescendants().OfType<CheckBox>().Single(c => c.Content as string == Strings.BookList_Column_Publisher).IsChecked = false;
